@@ -66,9 +66,8 @@ namespace SMSRulez
         {
             GetFilters();
             
-            object notifySetting = regDef.GetValue("notifyHide");
-            // Any stored value other than "0" adds the hidden count; if the value is missing,
-            // notifySetting is null and ToString throws here.
+            object notifySetting = regDef.GetValue("notifyHide", "0");
+            // Any stored value other than "0" adds the hidden count; a missing value counts as "0".
             if (!notifySetting.ToString().Equals("0"))
             {
                 txt = "Moved: " + countMove + "</br>Copied: " + countCopy + "</br>Hid: " + countHide;
@@ -81,7 +80,7 @@ namespace SMSRulez
             filterNotification = new Notification();
             filterNotification.Caption = "SMS Rule";
             filterNotification.Critical = false;
-            filterNotification.Icon = global::SMSRulez.Properties.Resources.Panel;
+            filterNotification.Icon = global::RalraVan.Properties.Resources.Panel;
             // InitialDuration is in seconds, so the balloon shows for one minute before collapsing
             // to the icon.
             filterNotification.InitialDuration = 60;
@@ -105,6 +104,8 @@ namespace SMSRulez
                 // Flush forces the zeroed counters to storage before the process exits.
                 reg.Flush();
                 filterNotification.Dispose();
+                // Mono ignores Close on a disabled form, where .NET closes it.
+                Enabled = true;
                 Close();
             }
             else
@@ -137,6 +138,10 @@ namespace SMSRulez
 
         private void GetFilters()
         {
+            // Mono's registry keeps a key's values as they were when it was opened, so the key is
+            // opened afresh to read counts that another program wrote since.
+            reg.Close();
+            reg = Registry.CurrentUser.CreateSubKey(@"Software\SmsRule\SmsFiltered");
             try
             {
                 // The default "0" covers a counter that has never been written; any other read

@@ -23,7 +23,7 @@ namespace SMSRulez
         DataTable tableRule;
         bool passwordCheck;
 DB db;
-        private static string location = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+        internal static string location = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
         public HiddenFolderClass(string password)
         {

@@ -49,5 +49,15 @@ namespace RalraVan.Properties {
                 resourceCulture = value;
             }
         }
+        
+        /// <summary>
+        ///   Шукає локалізований ресурс типу System.Drawing.Icon.
+        /// </summary>
+        public static System.Drawing.Icon Panel {
+            get {
+                object obj = ResourceManager.GetObject("Panel", resourceCulture);
+                return ((System.Drawing.Icon)(obj));
+            }
+        }
     }
 }
