@@ -11,7 +11,6 @@ namespace SMSRulez
 {
     public class Rules : Form
     {
-        private System.ComponentModel.IContainer components = null;
         private System.Windows.Forms.MainMenu mainMenu1;
         private System.Windows.Forms.TextBox passwordBox;
         private System.Windows.Forms.TextBox countBox;
@@ -73,19 +72,6 @@ namespace SMSRulez
         private void notifyHideBox_CheckedChanged(object sender, EventArgs e)
         {
             regDef.SetValue("notifyHide", notifyHideBox.Checked ? "1" : "0");
-        }
-
-        /// <summary>
-        /// Clean up any resources being used.
-        /// </summary>
-        /// <param name="disposing">true if managed resources should be disposed; otherwise, false.</param>
-        protected override void Dispose(bool disposing)
-        {
-            if (disposing && (components != null))
-            {
-                components.Dispose();
-            }
-            base.Dispose(disposing);
         }
 
         private void InitializeComponent()
