@@ -53,7 +53,7 @@ public class NotifyTests
 
     string ShownByNewNotify()
     {
-        Notify notify = new Notify(new string[0]);
+        new Notify(new string[0]);
         string shown = Shown();
         RulesTests.Click(Bubble(), "Close");
         return shown;
