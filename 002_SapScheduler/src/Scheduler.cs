@@ -164,8 +164,9 @@ namespace SapScheduler
                 notification.Size = ((uint)(Marshal.SizeOf(notification)));
 
                 // A null user notification means nothing is shown to the user; the handle returned
-                // is kept in notificationHandle.
+                // is kept in notificationHandle, and a zero handle means nothing was scheduled.
                 this.notificationHandle = CeSetUserNotificationEx(IntPtr.Zero, notification, null);
+                this.success = this.notificationHandle != IntPtr.Zero;
             }
             else
             {

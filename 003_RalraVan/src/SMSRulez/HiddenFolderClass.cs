@@ -77,12 +77,12 @@ DB db;
         {
             IMAPIFolder folder = null;
             IMAPIMsgStore sms = ReturnSMSStore();
-                IMAPIFolder subFolder = sms.RootFolder.OpenFolder().ParentFolder.OpenFolder();
 
                 folder = null;
 
                 if (sms != null && folder == null)
                 {
+                    IMAPIFolder subFolder = sms.RootFolder.OpenFolder().ParentFolder.OpenFolder();
                     //
                     // Create a new folder in the message store.
                     //
