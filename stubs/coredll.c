@@ -45,23 +45,13 @@ static int find(intptr_t handle) {
     return -1;
 }
 
-static void release(int i) {
-    free(held[i].app);
-    free(held[i].args);
-}
-
+/* Scheduler passes no handle, so each call adds a new notification. */
 intptr_t CeSetUserNotificationEx(intptr_t handle, const CE_NOTIFICATION_TRIGGER *trigger, const void *userNotification) {
-    int i = handle ? find(handle) : -1;
-    if (i < 0) {
-        held = realloc(held, (count + 1) * sizeof(notification));
-        i = count++;
-        held[i].handle = handle ? handle : ++lastHandle;
-    } else {
-        release(i);
-    }
-    held[i].app = copy(trigger->pAppName);
-    held[i].args = copy(trigger->pArgs);
-    return held[i].handle;
+    held = realloc(held, (count + 1) * sizeof(notification));
+    held[count].handle = ++lastHandle;
+    held[count].app = copy(trigger->pAppName);
+    held[count].args = copy(trigger->pArgs);
+    return held[count++].handle;
 }
 
 int CeGetUserNotificationHandles(intptr_t *handles, uint32_t capacity, uint32_t *needed) {
@@ -88,7 +78,8 @@ int CeGetUserNotification(intptr_t handle, uint32_t size, uint32_t *needed, uint
 int CeClearUserNotification(intptr_t handle) {
     int i = find(handle);
     if (i < 0) return 0;
-    release(i);
+    free(held[i].app);
+    free(held[i].args);
     held[i] = held[--count];
     return 1;
 }
