@@ -100,15 +100,15 @@ namespace SapScheduler
 
             internal SYSTEMTIME(DateTime dt)
             {
-                this.Year = ((short)dt.Year);
-                this.Month = ((short)dt.Month);
+                this.Year = (short)dt.Year;
+                this.Month = (short)dt.Month;
                 // DayOfWeek converts with Sunday as 0, which matches the SYSTEMTIME numbering.
-                this.DayOfWeek = ((short)dt.DayOfWeek);
-                this.Day = ((short)dt.Day);
-                this.Hour = ((short)dt.Hour);
-                this.Minute = ((short)dt.Minute);
-                this.Second = ((short)dt.Second);
-                this.Milliseconds = ((short)dt.Millisecond);
+                this.DayOfWeek = (short)dt.DayOfWeek;
+                this.Day = (short)dt.Day;
+                this.Hour = (short)dt.Hour;
+                this.Minute = (short)dt.Minute;
+                this.Second = (short)dt.Second;
+                this.Milliseconds = (short)dt.Millisecond;
             }
         }
         #endregion
@@ -143,29 +143,29 @@ namespace SapScheduler
         {
             this.success = true;
             // A null argument string becomes empty so the marshaled pArgs is never null.
-            if ((string.IsNullOrEmpty(appArgs) == true))
+            if (string.IsNullOrEmpty(appArgs))
             {
                 appArgs = string.Empty;
             }
             // Without a path nothing is scheduled and success is set to false.
-            if ((string.IsNullOrEmpty(appPath) == false))
+            if (!string.IsNullOrEmpty(appPath))
             {
-                CE_NOTIFICATION_TRIGGER notification = new CE_NOTIFICATION_TRIGGER();
+                CE_NOTIFICATION_TRIGGER trigger = new CE_NOTIFICATION_TRIGGER();
 
-                notification.Type = ((uint)(2));
-                notification.pAppName = appPath;
-                notification.pArgs = appArgs;
-                notification.StartTime = new SYSTEMTIME(scheduledTime);
+                trigger.Type = 2;
+                trigger.pAppName = appPath;
+                trigger.pArgs = appArgs;
+                trigger.StartTime = new SYSTEMTIME(scheduledTime);
                 // A default SYSTEMTIME gives an end time with every field zero.
-                notification.EndTime = new SYSTEMTIME();
+                trigger.EndTime = new SYSTEMTIME();
 
                 // Size must be filled in after the other fields, since the native call reads it to
                 // know the structure length.
-                notification.Size = ((uint)(Marshal.SizeOf(notification)));
+                trigger.Size = (uint)Marshal.SizeOf(trigger);
 
                 // A null user notification means nothing is shown to the user; the handle returned
                 // is kept in notificationHandle, and a zero handle means nothing was scheduled.
-                this.notificationHandle = CeSetUserNotificationEx(IntPtr.Zero, notification, null);
+                this.notificationHandle = CeSetUserNotificationEx(IntPtr.Zero, trigger, null);
                 this.success = this.notificationHandle != IntPtr.Zero;
             }
             else
@@ -180,10 +180,10 @@ namespace SapScheduler
         /// </summary>
         public Scheduler(string appPath)
         {
-            ShowAllNotifications(appPath);
+            ClearNotifications(appPath);
         }
 
-        private void ShowAllNotifications(string appPath)
+        private void ClearNotifications(string appPath)
         {
             int num;
             this.success = true;
