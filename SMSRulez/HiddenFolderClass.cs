@@ -22,7 +22,7 @@ namespace SMSRulez
         private const string hiddenFolderName = "secret";
         DataTable tableRule;
         bool passwordCheck;
-DB db;
+        DB db;
         internal static string location = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
         public HiddenFolderClass(string password)
@@ -78,16 +78,14 @@ DB db;
             IMAPIFolder folder = null;
             IMAPIMsgStore sms = ReturnSMSStore();
 
-                folder = null;
-
-                if (sms != null && folder == null)
-                {
-                    IMAPIFolder subFolder = sms.RootFolder.OpenFolder().ParentFolder.OpenFolder();
-                    //
-                    // Create a new folder in the message store.
-                    //
-                    folder = subFolder.CreateFolder(hiddenFolderName, true);
-                }
+            if (sms != null)
+            {
+                IMAPIFolder subFolder = sms.RootFolder.OpenFolder().ParentFolder.OpenFolder();
+                //
+                // Create a new folder in the message store.
+                //
+                folder = subFolder.CreateFolder(hiddenFolderName, true);
+            }
             return folder;
         }
 
@@ -144,11 +142,10 @@ DB db;
         /// <summary>
         /// возвращает сообщения в обратном порядке
         /// </summary>
-        /// <param name="folder"></param>
+        /// <param name="sourceFolder"></param>
         /// <returns></returns>
-        public IMAPIMessageID[] GetMessagesFromFolders(IMAPIFolder folder)
+        public IMAPIMessageID[] GetMessagesFromFolders(IMAPIFolder sourceFolder)
         {
-            IMAPIFolder sourceFolder = folder;
             sourceFolder.SortMessagesByDeliveryTime(TableSortOrder.Descending);
 
             List<IMAPIMessage> messageList = new List<IMAPIMessage>();
@@ -221,12 +218,10 @@ DB db;
         /// <summary>
         /// возвращает сообщения в обратном порядке
         /// </summary>
-        /// <param name="folder"></param>
+        /// <param name="sourceFolder"></param>
         /// <returns></returns>
-        public IMAPIMessageID[] GetMessagesFromFolders(IMAPIFolder folder,int messageCount)
+        public IMAPIMessageID[] GetMessagesFromFolders(IMAPIFolder sourceFolder,int messageCount)
         {
-            IMAPIFolder sourceFolder = folder;
-
             List<IMAPIMessage> messageList = new List<IMAPIMessage>();
 
             sourceFolder.SortMessagesByDeliveryTime(TableSortOrder.Descending);
@@ -304,7 +299,6 @@ DB db;
             tableRule = new DataTable();
             
             tableRule.Clear();
-            bool result = true;
 
             using (SQLiteConnection connection = new SQLiteConnection(connectionString))
             {
@@ -344,12 +338,11 @@ DB db;
 
                             commandDB.ExecuteNonQuery();
 
-                            return result;
+                            return true;
                         }
                         catch (SQLiteException)
                         {
-                            result = false;
-                            return result;
+                            return false;
                         }
                         finally
                         {
